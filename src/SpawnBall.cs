@@ -1014,8 +1014,9 @@ public class SpawnBall : MonoBehaviour
         {
             StartCoroutine(delayPage(0.3f, AdPage, false, true));
             StartCoroutine(delayStart(1.8f));
-            // The revive keeps the current score and level. The timer is reset only through the
-            // radius and the time-control values.
+            // The revive keeps the current score and level. The restarted round's clock counts
+            // down from a limit of 30.
+            limitTime = 30f;
             fow.viewRadius = 30f;
             timeText.text = fow.viewRadius.ToString("f2");
 
