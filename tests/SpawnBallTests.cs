@@ -26,12 +26,21 @@ public class SpawnBallTests
     }
 
     /// <summary>A round that has passed its countdown.</summary>
-    private static SpawnBall Round(string limit, float highScore = 0)
+    private static SpawnBall Round(string limit)
     {
-        SpawnBall s = Load(highScore);
+        SpawnBall s = Load();
         s.Timer(limit);
         Engine.Run(3);
         return s;
+    }
+
+    /// <summary>A one-second round whose clock runs out with these balls eaten; returns 1.1 s after the death.</summary>
+    private static void Die(SpawnBall s, int eaten)
+    {
+        s.Timer("1");
+        Engine.Run(3);
+        DestroyBall.countBall = eaten;
+        Engine.Run(2);
     }
 
     private static string Log(Action act)
@@ -245,9 +254,8 @@ public class SpawnBallTests
     [Fact]
     public void ANewHighScoreIsSavedAndTheReviveOfferCountsDownThenSkipsToTheEndPage()
     {
-        SpawnBall s = Round("1");
-        DestroyBall.countBall = 5;
-        string log = Log(() => Engine.Run(2));
+        SpawnBall s = Load();
+        string log = Log(() => Die(s, 5));
 
         Assert.Equal(5, PlayerPrefs.GetFloat("highScore"));
         Assert.Contains("highScore: score 5 reported", log);
@@ -276,10 +284,7 @@ public class SpawnBallTests
         int offered = 0, banked = 0, ads = 0;
         for (int round = 0; (banked < 3 || offered == 0) && round < 20; round++)
         {
-            s.Timer("1");
-            Engine.Run(3);
-            DestroyBall.countBall = 3;
-            string log = Log(() => Engine.Run(2));
+            string log = Log(() => Die(s, 3));
             if (Shown(s.AdPage))
             {
                 offered++;
@@ -303,10 +308,7 @@ public class SpawnBallTests
         SpawnBall s = Load(10);
         for (int round = 0; round < 3; round++)
         {
-            s.Timer("1");
-            Engine.Run(3);
-            DestroyBall.countBall = 2;
-            Engine.Run(2);
+            Die(s, 2);
             Assert.True(Shown(s.AdPage));
             s.Skip();
             Engine.Run(7);
@@ -316,9 +318,8 @@ public class SpawnBallTests
     [Fact]
     public void AFinishedReviveAdRestartsTheRoundWithThirtySecondsAndTheScoreKept()
     {
-        SpawnBall s = Round("2");
-        DestroyBall.countBall = 4;
-        Engine.Run(3);
+        SpawnBall s = Load();
+        Die(s, 4);
         Assert.True(Shown(s.AdPage));
 
         string log = Log(() =>
