@@ -1193,7 +1193,7 @@ public class SpawnBall : MonoBehaviour
         }
 
         // Balls are created at y = 1 with the prefab's own rotation.
-        GameObject balls = Instantiate(obj, spawnPos, obj.transform.rotation);
+        GameObject ball = Instantiate(obj, spawnPos, obj.transform.rotation);
 
         // Parenting is matched on the prefab name, not its tag. The holder's child count is what
         // caps spawning in spawnAtOnce, so a prefab whose name is not listed here stays unparented
@@ -1201,31 +1201,31 @@ public class SpawnBall : MonoBehaviour
         switch (obj.gameObject.name)
         {
             case "Target":
-                balls.transform.parent = holder;
+                ball.transform.parent = holder;
                 break;
             case "plusTarget":
-                balls.transform.parent = plusHolder;
+                ball.transform.parent = plusHolder;
                 break;
             case "minusTarget":
-                balls.transform.parent = minusHolder;
+                ball.transform.parent = minusHolder;
                 break;
             case "speedUpTarget":
-                balls.transform.parent = spUpHolder;
+                ball.transform.parent = spUpHolder;
                 break;
             case "speedDownTarget":
-                balls.transform.parent = spDownHolder;
+                ball.transform.parent = spDownHolder;
                 break;
             case "stopTarget":
-                balls.transform.parent = stopHolder;
+                ball.transform.parent = stopHolder;
                 break;
             case "DizzyLightTarget":
-                balls.transform.parent = dizzyHolder;
+                ball.transform.parent = dizzyHolder;
                 break;
             case "BlackWhiteTarget":
-                balls.transform.parent = blackwhiteHolder;
+                ball.transform.parent = blackwhiteHolder;
                 break;
             case "VortexTarget":
-                balls.transform.parent = vortexHolder;
+                ball.transform.parent = vortexHolder;
                 break;
         }
 
