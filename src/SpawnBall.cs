@@ -257,16 +257,6 @@ public class SpawnBall : MonoBehaviour
             // because the integer Random.Range(1, 4) returns 1 to 3 and only 3 passes.
             if (highScore < DestroyBall.countBall)
             {
-
-
-                if (!isAD)
-                {
-                    isAD = false;
-                }
-                else
-                {
-                    isAD = true;
-                }
                 highScore = DestroyBall.countBall;
                 newPic.gameObject.SetActive(true);
                 PlayerPrefs.SetFloat("highScore", highScore);
